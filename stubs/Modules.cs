@@ -315,7 +315,7 @@ namespace UnityEngine.Video
         public event EventHandler loopPointReached;
         public VideoClip clip { get; set; }
         public bool isPlaying { get; private set; }
-        public double time { get; private set; }
+        private double time;
 
         public void Play() => isPlaying = true;
 
