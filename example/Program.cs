@@ -11,7 +11,7 @@ internal static class Program
     private static void Main()
     {
         MainScene main = null;
-        Engine.Scenes["MainScene"] = () => main = MainScene.Load();
+        Engine.Scenes["MainScene"] = () => main = new MainScene();
 
         MenuScene menu = MenuScene.Load();
         Console.WriteLine("> Start clicked");

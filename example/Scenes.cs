@@ -57,7 +57,7 @@ public sealed class MainScene
     public readonly CollectibleBubble Bubble;
     public readonly Quest[] Quests;
 
-    private MainScene()
+    internal MainScene()
     {
         Player = Make("Player", null, new Vector3(0f, 1f, -3f), "Player", typeof(Animator), typeof(AudioSource), typeof(Rigidbody));
         Box(Player, new Vector3(0.6f, 1.8f, 0.6f), false);
