@@ -192,14 +192,14 @@ public class DraggableInventoryItem : MonoBehaviour,
         }
 
         Ray tRay = mainCamera.ScreenPointToRay(screenPosition);
-        // Hits come back unsorted, so with several interaction objects on the ray, which one is
-        // used is not decided by distance. The ray reaches 100 units, hits all layers and includes
-        // triggers.
+        // Hits come back unsorted, so they are sorted by distance and the nearest interaction
+        // object is used. The ray reaches 100 units, hits all layers and includes triggers.
         var hits = Physics.RaycastAll(
             tRay,
             100f,
             ~0,
             QueryTriggerInteraction.Collide);
+        System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
 
         Debug.Log($"[DD] Physics.RaycastAll — всего попаданий: {hits.Length}");
 
@@ -343,12 +343,12 @@ public class DraggableInventoryItem : MonoBehaviour,
 
     private void OnDisable()
     {
-        // Being disabled mid-drag puts the icon back in its slot. Otherwise it would stay under
-        // the canvas root with raycasts off.
+        // The press is dropped, since its release may never arrive. Being disabled mid-drag puts
+        // the icon back in its slot. Otherwise it would stay under the canvas root with raycasts off.
+        isPointerDown = false;
         if (isDragging)
         {
             isDragging = false;
-            isPointerDown = false;
             canvasGroup.blocksRaycasts = true;
             transform.SetParent(originalParent, false);
             transform.SetSiblingIndex(originalSiblingIndex);

@@ -75,6 +75,7 @@ public class QuestInteraction : MonoBehaviour
 
     private bool _isPlayerInZone;
     private bool _isHolding;
+    private bool _isPlayingSound;
     private bool _showingWrongItemFeedback;
     private float _holdTimer;
     private Coroutine _wrongItemFeedbackCoroutine;
@@ -436,14 +437,17 @@ public class QuestInteraction : MonoBehaviour
         if (_playerController != null)
         {
             _playerController.PlayInteractionSound(interactionSound, interactionSoundVolume);
+            _isPlayingSound = true;
         }
     }
 
     private void StopInteractionSound()
     {
-        // With no clip assigned nothing was started, so there is nothing to stop.
-        if (_playerController != null && interactionSound != null)
+        // Only the quest that started the clip stops it, so another quest sharing the clip is not
+        // cut off; with no clip assigned nothing was started.
+        if (_isPlayingSound && _playerController != null && interactionSound != null)
         {
+            _isPlayingSound = false;
             _playerController.StopInteractionSound(interactionSound);
         }
     }
@@ -561,5 +565,8 @@ public class QuestInteraction : MonoBehaviour
     {
         // Resets emission on the instanced materials if the object is destroyed while highlighted.
         DisableHighlight();
+        // The tooltip was unparented in Start, so it is not destroyed with this object.
+        if (tooltip != null)
+            Destroy(tooltip);
     }
 }

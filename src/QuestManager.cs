@@ -132,9 +132,8 @@ public class QuestManager : MonoBehaviour
         _neighborCompletedInstanceIds.Add(id);
         _neighborCompletedCount++;
 
-        // Deactivating the tagged child stops it from being interacted with again; the reset
-        // method does not reactivate it.
-        DisableIdCollider(quest);
+        // Deactivating the tagged child stops it from being interacted with again until a reset.
+        SetIdColliderActive(quest, false);
 
         if (logCompletion)
             Debug.Log($"[QuestManager] Сосед выполнил квест '{quest.QuestName}'! Прогресс соседа: {_neighborCompletedCount}/{_totalIdColliders} ({NeighborProgressPercent:F0}%)");
@@ -160,21 +159,22 @@ public class QuestManager : MonoBehaviour
         if (_neighborCompletedInstanceIds.Remove(id))
         {
             _neighborCompletedCount--;
+            SetIdColliderActive(quest, true);
             UpdateProgressUI();
             if (logCompletion)
                 Debug.Log($"[QuestManager] Квест соседа '{quest.QuestName}' сброшен (прерывание). Прогресс соседа: {_neighborCompletedCount}/{_totalIdColliders} ({NeighborProgressPercent:F0}%)");
         }
     }
 
-    private static void DisableIdCollider(QuestInteraction quest)
+    private static void SetIdColliderActive(QuestInteraction quest, bool active)
     {
         foreach (Transform child in quest.transform)
         {
-            // Only the first direct child with the tag is deactivated; deeper descendants are not
+            // Only the first direct child with the tag is changed; deeper descendants are not
             // searched.
             if (child.CompareTag("NeigborInteractiveObjectCollider"))
             {
-                child.gameObject.SetActive(false);
+                child.gameObject.SetActive(active);
                 return;
             }
         }

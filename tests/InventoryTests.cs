@@ -86,5 +86,12 @@ public class InventoryTests
         icon.enabled = false;
         Assert.Same(slot, icon.transform.parent);
         Assert.True(icon.GetComponent<CanvasGroup>().blocksRaycasts);
+
+        icon.enabled = true;
+        icon.OnPointerDown(new PointerEventData { position = icon.transform.position });
+        slot.gameObject.SetActive(false);
+        slot.gameObject.SetActive(true);
+        Engine.Step(Host.FrameTime);
+        Assert.Same(slot, icon.transform.parent);
     }
 }

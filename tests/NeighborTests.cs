@@ -70,6 +70,10 @@ public class NeighborTests
         scene.Manager.ResetNeighborQuest(quest.Interaction);
         Assert.Equal("0%", scene.Progress.text);
         Assert.False(scene.Manager.IsNeighborCompleted(quest.Interaction));
+        scene.Neighbor.transform.position = new Vector3(0f, 1f, 12f);
+        Engine.Step(Host.FrameTime);
+        NeighborWalksInto(scene, quest);
+        Assert.Equal("50%", scene.Progress.text);
 
         var late = new GameObject("Late") { tag = "InteractionObject" }.AddComponent<QuestInteraction>();
         scene.Manager.RegisterQuest(late);

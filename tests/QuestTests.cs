@@ -13,6 +13,8 @@ public class QuestTests
         Quest quest = scene.Quests[1];
         var animator = scene.Player.GetComponent<Animator>();
         var sound = scene.Player.GetComponent<AudioSource>();
+        scene.Quests[0].Interaction.Set("interactionSound", Support.Field<AudioClip>(quest.Interaction, "interactionSound"));
+        Support.Enter(scene, scene.Quests[0]);
         Support.Unlock(scene, quest);
         Assert.Equal("Удерживайте E", quest.TooltipText.text);
 
@@ -20,6 +22,7 @@ public class QuestTests
         Engine.Step(Host.FrameTime);
         Assert.Equal("Удерживайте E... 10%", quest.TooltipText.text);
         Assert.True(animator.GetBool("ButtonPushing"));
+        Engine.Step(Host.FrameTime);
         Assert.True(sound.isPlaying);
         Host.StepUntil(() => quest.Interaction.IsCompleted, 15);
 
