@@ -29,12 +29,12 @@ public class QuestManager : MonoBehaviour
     private readonly HashSet<int> _neighborCompletedInstanceIds = new HashSet<int>();
     private bool _isGameWon;
     
-    private int _totalIdColliders = 0;
+    private int _totalNeighborColliders = 0;
 
-    public System.Collections.Generic.List<QuestInteraction> AllQuests => _allQuests;
+    public List<QuestInteraction> AllQuests => _allQuests;
 
     public int NeighborCompletedCount => _neighborCompletedCount;
-    public int NeighborTotalCount => _totalIdColliders;
+    public int NeighborTotalCount => _totalNeighborColliders;
     /// <summary>
     /// With no tagged neighbour colliders the progress reads 100%, e.g. 3 of 4 done reads 75%.
     /// </summary>
@@ -70,12 +70,12 @@ public class QuestManager : MonoBehaviour
         _allQuests.AddRange(FindObjectsByType<QuestInteraction>(FindObjectsSortMode.None));
 
         // Считаем только коллайдеры соседа
-        _totalIdColliders = GameObject.FindGameObjectsWithTag("NeigborInteractiveObjectCollider").Length;
+        _totalNeighborColliders = GameObject.FindGameObjectsWithTag("NeigborInteractiveObjectCollider").Length;
 
         _completedCount = 0;
 
         UpdateProgressUI();
-        Debug.Log($"[QuestManager] На сцене найдено квестов (QuestInteraction): {_allQuests.Count}, NeigborInteractiveObjectCollider: {_totalIdColliders}");
+        Debug.Log($"[QuestManager] На сцене найдено квестов (QuestInteraction): {_allQuests.Count}, NeigborInteractiveObjectCollider: {_totalNeighborColliders}");
     }
 
     public void RegisterQuest(QuestInteraction quest)
@@ -133,16 +133,16 @@ public class QuestManager : MonoBehaviour
         _neighborCompletedCount++;
 
         // Deactivating the tagged child stops it from being interacted with again until a reset.
-        SetIdColliderActive(quest, false);
+        SetNeighborColliderActive(quest, false);
 
         if (logCompletion)
-            Debug.Log($"[QuestManager] Сосед выполнил квест '{quest.QuestName}'! Прогресс соседа: {_neighborCompletedCount}/{_totalIdColliders} ({NeighborProgressPercent:F0}%)");
+            Debug.Log($"[QuestManager] Сосед выполнил квест '{quest.QuestName}'! Прогресс соседа: {_neighborCompletedCount}/{_totalNeighborColliders} ({NeighborProgressPercent:F0}%)");
 
         UpdateProgressUI();
 
         // Compared with >= so the win still fires if more completions are reported than tagged
         // colliders.
-        if (_neighborCompletedCount >= _totalIdColliders)
+        if (_neighborCompletedCount >= _totalNeighborColliders)
             OnNeighborAllQuestsCompleted();
 
         return true;
@@ -159,14 +159,14 @@ public class QuestManager : MonoBehaviour
         if (_neighborCompletedInstanceIds.Remove(id))
         {
             _neighborCompletedCount--;
-            SetIdColliderActive(quest, true);
+            SetNeighborColliderActive(quest, true);
             UpdateProgressUI();
             if (logCompletion)
-                Debug.Log($"[QuestManager] Квест соседа '{quest.QuestName}' сброшен (прерывание). Прогресс соседа: {_neighborCompletedCount}/{_totalIdColliders} ({NeighborProgressPercent:F0}%)");
+                Debug.Log($"[QuestManager] Квест соседа '{quest.QuestName}' сброшен (прерывание). Прогресс соседа: {_neighborCompletedCount}/{_totalNeighborColliders} ({NeighborProgressPercent:F0}%)");
         }
     }
 
-    private static void SetIdColliderActive(QuestInteraction quest, bool active)
+    private static void SetNeighborColliderActive(QuestInteraction quest, bool active)
     {
         foreach (Transform child in quest.transform)
         {
@@ -201,7 +201,7 @@ public class QuestManager : MonoBehaviour
             return;
 
         _isGameWon = true;
-        Debug.Log($"[QuestManager] СОСЕД ВЫПОЛНИЛ ВСЕ КВЕСТЫ! ПОБЕДА! ({_neighborCompletedCount}/{_totalIdColliders})");
+        Debug.Log($"[QuestManager] СОСЕД ВЫПОЛНИЛ ВСЕ КВЕСТЫ! ПОБЕДА! ({_neighborCompletedCount}/{_totalNeighborColliders})");
         MusicManager.StopMusic();
 
         if (neighborController != null)
