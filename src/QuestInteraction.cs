@@ -214,9 +214,9 @@ public class QuestInteraction : MonoBehaviour
                 canvas = tooltip.AddComponent<Canvas>();
             canvas.renderMode = RenderMode.WorldSpace;
             canvas.overrideSorting = true;
-            // 32767 is the highest sorting order, drawing the world-space tooltip above other
-            // canvases.
-            canvas.sortingOrder = 32767;
+            // short.MaxValue is the highest sorting order, drawing the world-space tooltip above
+            // other canvases.
+            canvas.sortingOrder = short.MaxValue;
 
             tooltip.SetActive(false);
         }
@@ -299,12 +299,12 @@ public class QuestInteraction : MonoBehaviour
         if (tooltip != null && tooltip.activeSelf)
         {
             // Позиция над IDObjectCollider
-            Collider r = _idCollider;
-            if (r == null)
-                r = GetComponent<Collider>();
-            if (r != null)
+            Collider boundsCollider = _idCollider;
+            if (boundsCollider == null)
+                boundsCollider = GetComponent<Collider>();
+            if (boundsCollider != null)
             {
-                Bounds bounds = r.bounds;
+                Bounds bounds = boundsCollider.bounds;
                 // Placed above the top of the collider bounds, offset in world X and Y; Z stays at
                 // the bounds centre.
                 tooltip.transform.position = new Vector3(
@@ -379,10 +379,10 @@ public class QuestInteraction : MonoBehaviour
 
     private void OnIdColliderTriggerEnter(Collider other)
     {
-        string tag = other.tag;
+        string otherTag = other.tag;
         // Only these five room tags are recorded; the last entered one wins when triggers overlap.
-        if (tag == "Kitchen" || tag == "Hallway" || tag == "Livingroom" || tag == "Bathroom" || tag == "Entrance")
-            CurrentRoomTag = tag;
+        if (otherTag == "Kitchen" || otherTag == "Hallway" || otherTag == "Livingroom" || otherTag == "Bathroom" || otherTag == "Entrance")
+            CurrentRoomTag = otherTag;
     }
 
     private void OnIdColliderTriggerExit(Collider other)
