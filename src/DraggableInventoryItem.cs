@@ -191,13 +191,13 @@ public class DraggableInventoryItem : MonoBehaviour,
             if (mainCamera == null) return false;
         }
 
-        Ray tRay = mainCamera.ScreenPointToRay(screenPosition);
+        Ray ray = mainCamera.ScreenPointToRay(screenPosition);
         // Hits come back unsorted, so they are sorted by distance and the nearest interaction
         // object is used. The ray reaches 100 units, hits all layers and includes triggers.
         var hits = Physics.RaycastAll(
-            tRay,
+            ray,
             100f,
-            ~0,
+            Physics.AllLayers,
             QueryTriggerInteraction.Collide);
         System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
 

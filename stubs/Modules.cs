@@ -121,6 +121,8 @@ namespace UnityEngine
 
     public static class Physics
     {
+        public const int AllLayers = ~0;
+
         /// <summary>The ray against the bounds of every enabled collider it does not start inside.</summary>
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
